@@ -154,8 +154,15 @@ namespace VIEW
                         else
                             setuppath = localpath + clientrunname;
 
-                        ExecuteAsAdmin(setuppath);
-                        DialogResult = true;
+                        try
+                        {
+                            ExecuteAsAdmin(setuppath);
+                            DialogResult = true;
+                        }
+                        catch (System.ComponentModel.Win32Exception ex)
+                        {
+                            MessageBox.Show(ex.Message);
+                        }
                     }
                 }
             }
@@ -193,6 +200,7 @@ namespace VIEW
                 totalprogress = 0;
                 maxprogress = 0;
                 totalsize = 0;
+                _lastFileName = null;
 
                 if (mode == 2)
                 {
@@ -274,7 +282,8 @@ namespace VIEW
             {
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    MessageBox.Show(ex.Message);
+                    if (!canceled)
+                        MessageBox.Show(ex.Message);
                 }));
             }
             finally
