@@ -72,13 +72,13 @@ namespace VIEW
             if (Text == "")
                 return Text;
 
-            byte[] nextText = System.Text.Encoding.UTF8.GetBytes(Text);
+            byte[] textBytes = System.Text.Encoding.UTF8.GetBytes(Text);
             System.IO.MemoryStream stream = new System.IO.MemoryStream();
-            foreach (byte s in nextText)
+            foreach (byte s in textBytes)
             {
                 int l = s << 3;
                 byte key = (byte)(((l & 1792) >> 8) + (l & 248));
-                key = (byte)((int)key ^ (int)Seed);
+                key = (byte)(key ^ Seed);
                 stream.WriteByte(key);
             }
             return System.Convert.ToBase64String(stream.ToArray());
@@ -89,23 +89,23 @@ namespace VIEW
             if (Text == "")
                 return Text;
 
-            byte[] bsmStream;
+            byte[] encodedBytes;
             try
             {
-                bsmStream = System.Convert.FromBase64String(Text);
+                encodedBytes = System.Convert.FromBase64String(Text);
             }
             catch
             {
                 return "";
             }
 
-            System.IO.MemoryStream stream = new System.IO.MemoryStream(bsmStream);
+            System.IO.MemoryStream stream = new System.IO.MemoryStream(encodedBytes);
             System.IO.MemoryStream result = new System.IO.MemoryStream();
 
             for (int i = 0; i < stream.Length; i++)
             {
                 byte key = (byte)stream.ReadByte();
-                key = (byte)((int)key ^ (int)Seed);
+                key = (byte)(key ^ Seed);
                 int l = key << 5;
                 key = (byte)((l & 255) + (l >> 8));
                 result.WriteByte(key);
