@@ -411,7 +411,6 @@ namespace VIEW
 
         private bool CheckFilePath(string path)
         {
-            Boolean result = true;
             try
             {
                 path = path.Replace("/", "\\");
@@ -425,7 +424,7 @@ namespace VIEW
 
                 foreach (string s in split)
                 {
-                    if (!string.IsNullOrEmpty(s) == true)
+                    if (!string.IsNullOrEmpty(s))
                     {
                         check = check + s + "\\";
                         if (!System.IO.Directory.Exists(check))
@@ -438,7 +437,7 @@ namespace VIEW
                 throw;
             }
 
-            return result;
+            return true;
         }
 
         public DownloadProgressItem AktDownloadProgressItem
